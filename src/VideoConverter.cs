@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Reflection;
 using NReco.VideoInfo;
 using NReco.VideoConverter;
@@ -92,12 +93,12 @@ namespace Signing_Content_Creator
 
             try
             {
-                // The bitrate is formatted with the current culture, so a fractional value may
-                // print with a comma. The filter forces the target size and square pixels, and the
-                // output runs at 29.97 fps.
+                // The bitrate is formatted with the invariant culture, so a fractional value prints
+                // with a point whatever the user's culture. The filter forces the target size and
+                // square pixels, and the output runs at 29.97 fps.
                 FFMpeg.ConvertMedia(InputPath, null, OutputPath, extension, new ConvertSettings()
                 {
-                    CustomOutputArgs = string.Format("-b:v {0}M -r 29.97 -vf \"scale={1},setsar=1\"", bitrate, resolution),
+                    CustomOutputArgs = string.Format(CultureInfo.InvariantCulture, "-b:v {0}M -r 29.97 -vf \"scale={1},setsar=1\"", bitrate, resolution),
                     VideoCodec = VideoCodec,
                     AudioCodec = AudioCodec
                 });
