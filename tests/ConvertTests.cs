@@ -16,7 +16,7 @@ namespace Signing_Content_Creator
     /// </summary>
     public class ConvertTests
     {
-        private string OutputPath = @"C:\Users\testuser\Videos\TestOutput";
+        private string OutputPath = Path.Combine(AppContext.BaseDirectory, "TestOutput");
         private VideoConverter videoConverter = new VideoConverter();
         private FFProbe _ffProbe = new FFProbe();
         string[] files;
@@ -24,7 +24,7 @@ namespace Signing_Content_Creator
         /// The writer opens when the fixture is constructed, so the output folder must already
         /// exist. Every write is followed by Flush because the writer is never closed.
         /// </summary>
-        StreamWriter writer = new StreamWriter(@"C:\Users\testuser\Videos\TestOutput\Errors.txt");
+        StreamWriter writer = new StreamWriter(Path.Combine(AppContext.BaseDirectory, "TestOutput", "Errors.txt"));
         bool hasConvertedAll;
         bool allCorrect;
         /// <summary>
@@ -38,7 +38,7 @@ namespace Signing_Content_Creator
         {
             // Runs before every test, so files added to the sample folder between tests are picked
             // up.
-            files = Directory.GetFiles(@"C:\Users\testuser\Videos\TestVideos");
+            files = Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "TestVideos"));
         }
 
         /// <summary>
