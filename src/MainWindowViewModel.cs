@@ -115,6 +115,7 @@ namespace Signing_Content_Creator
 
         public BackgroundWorker BgWorker;
         public ModalPopup MpWindow;
+        private string _SCCPath;
 
         public MainWindowViewModel()
         {
@@ -133,7 +134,7 @@ namespace Signing_Content_Creator
             }
             InvalidFile = false;
             SelectedOutput = null;
-            string _SCCPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "VALRADOR");
+            _SCCPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "VALRADOR");
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -276,6 +277,8 @@ namespace Signing_Content_Creator
 
         public void WriteLogFile(string exception)
         {
+            Directory.CreateDirectory(_SCCPath);
+            File.AppendAllText(Path.Combine(_SCCPath, "log.txt"), DateTime.Now + " " + exception + Environment.NewLine);
         }
 
         public void SetUp()
