@@ -33,8 +33,9 @@ namespace Signing_Content_Creator
                     PortraitBox.IsChecked = false;
                 }
             }
-            if (e.PropertyName == nameof(MainWindowViewModel.InputPath) || e.PropertyName == nameof(MainWindowViewModel.OutputPath)
-                || e.PropertyName == nameof(MainWindowViewModel.SelectedItem))
+            // A device change reaches here as an OutputPath change too, since the extension follows
+            // the device.
+            if (e.PropertyName == nameof(MainWindowViewModel.InputPath) || e.PropertyName == nameof(MainWindowViewModel.OutputPath))
             {
                 _viewModel.Verify();
             }
