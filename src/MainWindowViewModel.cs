@@ -185,12 +185,14 @@ namespace Signing_Content_Creator
             catch (FFMpegException ex)
             {
                 WriteLogFile(ex.ToString());
-                // DoWork runs off the UI thread, so the popup is closed through its dispatcher.
+                // DoWork runs off the UI thread, so the popup is closed through its dispatcher. The
+                // exception is passed on so that WorkComplete can tell the user.
                 MpWindow.Dispatcher.Invoke(() =>
                 {
                     InvalidFile = false;
                     MpWindow.Close();
                 });
+                throw;
 
             }
            
@@ -218,11 +220,12 @@ namespace Signing_Content_Creator
         private void _bgWorker_WorkComplete(object? sender, RunWorkerCompletedEventArgs e)
         {
             // RunWorkerCompleted follows success, failure and cancel alike, so the form is cleared
-            // each time. Verify then marks it invalid until new paths are given.
+            // each time, and a failure leaves its message. Verify then marks it invalid until new
+            // paths are given.
             InputPath = "";
             OutputPath = "";
             InputFileName = "";
-            ErrorText = "";
+            ErrorText = e.Error == null ? "" : "Conversion failed";
             videoConverter.CancelConvert();
             InvalidFile = false;
         }
