@@ -103,9 +103,10 @@ namespace Signing_Content_Creator
                     AudioCodec = AudioCodec
                 });
             }
-            catch (NullReferenceException)
+            catch (NullReferenceException ex)
             {
-
+                // Reported as a conversion failure, so the caller does not take it for success.
+                throw new FFMpegException(ex.Message);
             }
 
 
