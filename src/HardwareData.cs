@@ -12,10 +12,10 @@ namespace Signing_Content_Creator
         public Dictionary<Quality, double> BitRate { get; }
         public string Resolution { get; }
         public Extensions AssociatedExtension { get; }
-        public HardwareData(double maxsize, string resolution, Dictionary<Quality, double> lookup, Extensions extension)
+        public HardwareData(double maxsize, string resolution, Dictionary<Quality, double> bitRate, Extensions extension)
         {
             MaxSize = maxsize;
-            BitRate = lookup;
+            BitRate = bitRate;
             Resolution = resolution;
             AssociatedExtension = extension;
         }

@@ -125,11 +125,11 @@ namespace Signing_Content_Creator
                 // Each device is listed by its Description text, and a member without one adds no
                 // entry. SelectedItem later holds this text and keys the lookup in
                 // HardwareStrings.
-                foreach (DescriptionAttribute attris in typeof(HardwareNames).GetField(hardware).
+                foreach (DescriptionAttribute attribute in typeof(HardwareNames).GetField(hardware).
                     GetCustomAttributes(typeof(DescriptionAttribute), true))
                 {
 
-                    Hardware.Add(attris.Description);
+                    Hardware.Add(attribute.Description);
                 }
             }
             InvalidFile = false;
