@@ -490,8 +490,7 @@ namespace Signing_Content_Creator
         {
             Regex rx = new Regex("bit_rate=\"(\\d*)\"");
             MatchCollection match = rx.Matches(rawxml);
-            var num = Convert.ToDouble(match[1].Groups[1].Value);
-            return num;
+            return Convert.ToDouble(match[1].Groups[1].Value);
         }
 
         public void DeletePreviousFiles()
