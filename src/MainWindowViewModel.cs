@@ -156,7 +156,7 @@ namespace Signing_Content_Creator
         private void _bgWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             HardwareData data = videoConverter.HDict[videoConverter.HardwareStrings[this.SelectedItem]];
-            // The table rate is scaled by 1000 before conversion, so 5000 becomes 5000000.
+            // The table rate is scaled by 1000 before conversion, so 0.005 becomes 5, passed on as 5M.
             double bitrate = data.BitRate[SelectedQuality] * 1000;
 
             string resolution;

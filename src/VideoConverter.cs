@@ -49,8 +49,8 @@ namespace Signing_Content_Creator
         };
 
         /// <summary>
-        /// Every key in BitRate and every Extensions value used here must also appear in
-        /// VideoCodecs, AudioCodecs and the Description lookup, or the lookups throw.
+        /// Each BitRate must hold every Quality, and every Extensions value used here must also
+        /// appear in VideoCodecs and AudioCodecs and carry a Description, or the lookups throw.
         /// </summary>
         public Dictionary<HardwareNames, HardwareData> HDict = new Dictionary<HardwareNames, HardwareData>()
         {

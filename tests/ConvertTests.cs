@@ -319,9 +319,8 @@ namespace Signing_Content_Creator
                     // is judged by its audio codec.
                     string videoCodec = probedFile.Streams[0].CodecName;
                     bool match = format.GetType().GetFields().Any(x => x.Name == videoCodec);
-                    // These three names cannot be field names in the Format lookup (one starts
-                    // with a digit-free name but the others carry digits after letters that Format
-                    // may not list), so they are allowed explicitly.
+                    // Format does not list these three codec names, so they are allowed
+                    // explicitly.
                     if (videoCodec == "mpeg4" || videoCodec == "mpeg2video" || videoCodec == "mpeg1video")
                     {
                         match = true;
